@@ -4,6 +4,8 @@ using System.Windows.Forms;
 using System.Text;
 using System.ComponentModel;
 using System.IO;
+using CFLib;
+using CFCommandLib;
 
 namespace CFCommand_File
 {

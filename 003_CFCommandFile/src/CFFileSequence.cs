@@ -2,6 +2,7 @@ using System;
 using System.Timers;
 using System.IO;
 using System.Threading;
+using CFLib;
 using CFCommandLib;
 
 namespace CFCommand_File
