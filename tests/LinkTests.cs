@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Text;
@@ -67,8 +68,9 @@ namespace CFFile.Tests
 		[Fact]
 		public void CFCommandSendsEachFrameAndGetsTheCardsResults()
 		{
+			SerialPort port = new SerialPort();
 			using (FarEnd card = FarEnd.Card())
-			using (CFLink link = new CFLink(new SerialPort(), card.Port, 9600, SerialCom.PARITY.None))
+			using (CFLink link = new CFLink(port, card.Port, 9600, SerialCom.PARITY.None))
 			{
 				CFCommand command = new CFCommand();
 				Assert.Equal(-1, command.Erase());
@@ -80,6 +82,8 @@ namespace CFFile.Tests
 
 				Assert.Equal(0, command.WriteOpen("c.txt"));
 				Assert.Equal("WOc.txt\n", Text(Next(frames)));
+				// The write timeout is longer than the 8 bytes take at 9600 baud, 10 bits a byte.
+				Assert.True(port.WriteTimeout * 9600 > 8 * 10 * 1000, "write timeout " + port.WriteTimeout + " ms");
 				Assert.Equal(0, Next(results).result_code);
 				Assert.Equal(0, command.PutData(new byte[] { 10, 0, 0x41 }));
 				Assert.Equal("PD3\n\n\0A", Text(Next(frames)));
@@ -161,6 +165,21 @@ namespace CFFile.Tests
 
 				com.Close();
 				Assert.True(com.Closed);
+			}
+			// A program that ends after Open, without Close, still exits.
+			using (FarEnd idle = new FarEnd("sleep 60"))
+			{
+				string program = Path.Combine(idle.Folder, "open.cs");
+				File.WriteAllText(program, "new MelviLio.SerialCom().Open(\"" + idle.Port + "\");");
+				using (Process csharp = Process.Start(new ProcessStartInfo("csharp", "-r:" + typeof(SerialCom).Assembly.Location + " " + program) { UseShellExecute = false }))
+				{
+					bool exited = csharp.WaitForExit(10000);
+					if (!exited)
+					{
+						csharp.Kill();
+					}
+					Assert.True(exited, "the program did not exit");
+				}
 			}
 		}
 	}

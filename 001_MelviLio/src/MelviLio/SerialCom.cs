@@ -132,6 +132,11 @@ namespace MelviLio
             catch (ThreadAbortException)
             {
             }            
+            catch (System.IO.IOException)
+            {
+                // A failed read (e.g. the device was unplugged) ends the receive thread instead
+                // of the process.
+            }
         }
 
         public void SendData(byte[] data)
@@ -157,6 +162,9 @@ namespace MelviLio
             if (receive_thread == null)
             {
                 receive_thread = new Thread(new ThreadStart(this.SerialReceiveThread_Run));
+                // A background thread does not keep the process alive after the program ends
+                // without Close or Dispose.
+                receive_thread.IsBackground = true;
                 receive_thread.Start();
             }
         }
@@ -177,6 +185,7 @@ namespace MelviLio
             if (receive_thread == null)
             {
                 receive_thread = new Thread(new ThreadStart(this.SerialReceiveThread_Run));
+                receive_thread.IsBackground = true;
                 receive_thread.Start();
             }
         }
@@ -199,6 +208,7 @@ namespace MelviLio
             if (receive_thread == null)
             {
                 receive_thread = new Thread(new ThreadStart(this.SerialReceiveThread_Run));
+                receive_thread.IsBackground = true;
                 receive_thread.Start();
             }
         }
@@ -207,15 +217,15 @@ namespace MelviLio
         //  with TIMEOUT_COEFFICIENT (multiplier)
         protected void SetDefaultTimeOut(uint baudrate)
         {
-            // The formula is milliseconds per byte, taking 8 bits per byte, times 3. At 2400:
-            // 2400/8=300, 1000/300=3, 3*3=9 ms. Below 8 baud the divisor is zero and the division
-            // throws.
-            uint readTimeOut = 1000 / (baudrate / 8) * TIMEOUT_COEFFICIENT;
-            // Above 8000 baud the integer division yields 0, e.g. 9600: 1000/1200=0. The clamp
-            // raises that to 1 ms.
+            // The formula is milliseconds per byte, taking 8 bits per byte, times 3, multiplied
+            // out before the one division so nothing is cut first. At 2400: 24000/2400=10 ms; at
+            // 9600: 24000/9600=2 ms.
+            uint readTimeOut = 1000 * 8 * TIMEOUT_COEFFICIENT / baudrate;
+            // Above 24000 baud the integer division yields 0, e.g. 115200. The clamp raises that
+            // to 1 ms.
             readTimeOut = ((readTimeOut > 0) ? readTimeOut : 1);
 
-            uint writeTimeOut = 1000 / (baudrate / 8) * TIMEOUT_COEFFICIENT;
+            uint writeTimeOut = 1000 * 8 * TIMEOUT_COEFFICIENT / baudrate;
             writeTimeOut = ((writeTimeOut > 0) ? writeTimeOut : 1);
 
             // Only the first and fourth positions get the computed value. The rest are zero.
