@@ -32,19 +32,26 @@ namespace CFFile.Tests
 			return Encoding.ASCII.GetString(bytes);
 		}
 
+		/// <summary>The sequence joined to the link as CFFile_Load joins it.</summary>
+		private static CFFileSequence Sequence(CFLink link, BlockingCollection<CFFileSequence.EndSequenceInfo> ends)
+		{
+			CFCommand command = new CFCommand();
+			CFFileSequence sequence = new CFFileSequence();
+			sequence.OnEndSequence += (sender, info) => ends.Add(info);
+			command.CFLinkBinding(link);
+			sequence.BindCFCommand(command);
+			sequence.BindCFLink(link);
+			return sequence;
+		}
+
 		[Fact]
 		public void CFFileSendsAFileToTheCardAndReceivesItBack()
 		{
 			using (FarEnd card = FarEnd.Card())
 			using (CFLink link = new CFLink(new SerialPort(), card.Port, 9600, SerialCom.PARITY.None))
 			{
-				CFCommand command = new CFCommand();
-				CFFileSequence sequence = new CFFileSequence();
 				BlockingCollection<CFFileSequence.EndSequenceInfo> ends = new BlockingCollection<CFFileSequence.EndSequenceInfo>();
-				sequence.OnEndSequence += (sender, info) => ends.Add(info);
-				command.CFLinkBinding(link);
-				sequence.BindCFCommand(command);
-				sequence.BindCFLink(link);
+				CFFileSequence sequence = Sequence(link, ends);
 				byte[] bytes = new byte[1300];
 				for (int i = 0; i < bytes.Length; i++)
 				{
@@ -62,6 +69,49 @@ namespace CFFile.Tests
 				Assert.Equal(0, sequence.ReceiveFile(received, "none.bin"));
 				Assert.Equal(CFFileSequence.END_STATES.ERROR_SEND_FAULT, Next(ends).status);
 				Assert.Equal(-1, sequence.SendFile(Path.Combine(card.Folder, "none.bin"), "b.bin"));
+			}
+		}
+
+		[Fact]
+		public void CFFileReportsAFailedTransferOnceAndClosesThePCFile()
+		{
+			using (FarEnd card = new FarEnd("sh {0}/replies"))
+			{
+				// One reply a line: open, refused block, close; open, "abc", refused block, close.
+				File.WriteAllText(Path.Combine(card.Folder, "replies"),
+					"read l; printf '0000\\n'; read l; read l; printf 'FFF0\\n'; read l; printf '0000\\n'\n" +
+					"read l; printf '0000\\n'; read l; printf '0003\\nabc'; read l; printf 'FFF0\\n'; read l; printf '0000\\n'; sleep 60\n");
+				using (CFLink link = new CFLink(new SerialPort(), card.Port, 9600, SerialCom.PARITY.None))
+				{
+					BlockingCollection<CFFileSequence.EndSequenceInfo> ends = new BlockingCollection<CFFileSequence.EndSequenceInfo>();
+					CFFileSequence sequence = Sequence(link, ends);
+					// Added after the sequence's handler, so a result is seen here once the sequence has handled it.
+					BlockingCollection<CFLink.ResultCreatedInfo> results = new BlockingCollection<CFLink.ResultCreatedInfo>();
+					link.OnResultCreated += (sender, info) => results.Add(info);
+					string sent = Path.Combine(card.Folder, "sent.txt"), received = Path.Combine(card.Folder, "received.txt");
+					File.WriteAllText(sent, "abc\n");
+
+					Assert.Equal(0, sequence.SendFile(sent, "b.txt"));
+					CFFileSequence.EndSequenceInfo end = Next(ends);
+					Assert.Equal(CFFileSequence.END_STATES.ERROR_SEND_FAULT, end.status);
+					Assert.Equal(CFFileSequence.SEQUENCE_STEP.SEND_SENDING, end.step);
+					for (int i = 0; i < 3; i++)
+					{
+						Next(results);
+					}
+					Assert.Empty(ends);
+
+					Assert.Equal(0, sequence.ReceiveFile(received, "c.txt"));
+					end = Next(ends);
+					Assert.Equal(CFFileSequence.END_STATES.ERROR_SEND_FAULT, end.status);
+					Assert.Equal(CFFileSequence.SEQUENCE_STEP.RECEIVE_RECEIVING, end.step);
+					for (int i = 0; i < 4; i++)
+					{
+						Next(results);
+					}
+					Assert.Empty(ends);
+					Assert.Equal("abc", File.ReadAllText(received));
+				}
 			}
 		}
 

@@ -2,6 +2,7 @@ using System;
 using System.Timers;
 using System.IO;
 using System.Threading;
+using System.Runtime.CompilerServices;
 using CFLib;
 using CFCommandLib;
 
@@ -105,10 +106,14 @@ namespace CFCommand_File
 			public SEQUENCE_STEP Step = SEQUENCE_STEP.WAIT;		// シーケンスのステップ
 			public string FileName = "";	//	今回処理を行ったファイル名
 			/// <summary>
-			/// This is set when the timer fires. Results that arrive after that are treated as
-			/// failures.
+			/// This is set when the timer fires. A result that arrives after that ends the sequence
+			/// without a notification (see error_flg).
 			/// </summary>
 			public bool time_out_flg = false;   //タイムアウトしたか
+			/// <summary>
+			/// ResultCreatedErrProc がエラー後のクローズを送った時に立つ。その結果は終了として通知しない。
+			/// </summary>
+			public bool error_flg = false;   //エラーを通知済みか
 			/// <summary>
 			/// 状態を初期化する。
 			/// </summary>
@@ -117,6 +122,7 @@ namespace CFCommand_File
 				Step = SEQUENCE_STEP.WAIT;
 				FileName = "";
 				time_out_flg = false;
+				error_flg = false;
 			}
 
 		}
@@ -164,6 +170,7 @@ namespace CFCommand_File
 		/// タイムアウト処理メソッド．
 		/// OnEndSequenceイベントの発生と，sequence_stateのmembers 初期化を行う．
 		/// </summary>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		private void tmrTimeOut_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
 		{
 		    // This runs on a thread-pool thread. The error is reported first, and then the
@@ -189,6 +196,7 @@ namespace CFCommand_File
 		/// </summary>
 		/// <param name="sender">レスポンス受信通知を送信したオブジェクト。</param>
 		/// <param name="info">コマンドのレスポンス情報。 <see cref="CFLink.ResultCreatedInfo"/></param>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void ResultCreated( object sender,CFLink.ResultCreatedInfo info )
 		{
 			//Timer が有効だったら（タイムアウト前だったら）、Timerを止める
@@ -197,6 +205,11 @@ namespace CFCommand_File
 				// A negative result code or an earlier timeout counts as failure for every step
 				// that checks it.
 				bool success = !sequence_state.time_out_flg && info.result_code >= 0;
+				// エラーを通知済みなら、これはその後に送ったクローズの結果なので、通知せずに終える
+				if( sequence_state.error_flg ){
+					SequenceInitialize();
+					return;
+				}
 				switch( sequence_state.Step ){
 					case SEQUENCE_STEP.SEND_OPEN:
 					case SEQUENCE_STEP.SEND_SENDING:
@@ -278,8 +291,9 @@ namespace CFCommand_File
 							}
 							//状態をクローズに移行
 							sequence_state.Step = SEQUENCE_STEP.RECEIVE_CLOSE;
-							// No timer is started here, so if the close result never comes the
-							// sequence waits with no timeout.
+							//Timeoutの時間を設定
+							tmrTimeOut.Interval = TIMEOUT_INTERVAL;
+							tmrTimeOut.Start();
 							break;
 						}
 						if( sequence_state.time_out_flg || info.result_code < 0 ){
@@ -299,9 +313,11 @@ namespace CFCommand_File
 						tmrTimeOut.Interval = TIMEOUT_INTERVAL;
 						tmrTimeOut.Start();
 						break;
-					// In this step the result code is not checked, so any response ends the
-					// receive as OK.
+					// A successful close result is the only path that reports OK for a receive.
 					case SEQUENCE_STEP.RECEIVE_CLOSE:
+						if( !success ){
+							throw new Exception();
+						}
 						// シーケンス終了通知
 						NotifyEndSequence( END_STATES.OK, sequence_state.Step );
 						// 各段階で使用した変数をクリア
@@ -422,7 +438,8 @@ namespace CFCommand_File
 		private void ResultCreatedErrProc()
 		{
 			// Only the data-transfer steps try to close on the card. The close result then arrives
-			// through ResultCreated and is reported as OK there, even after an error.
+			// through ResultCreated, which ends the sequence without another notification.
+			sequence_state.error_flg = true;
 			switch( sequence_state.Step ){
 				case SEQUENCE_STEP.SEND_SENDING:
 					sequence_state.Step = SEQUENCE_STEP.SEND_CLOSE;
@@ -435,8 +452,8 @@ namespace CFCommand_File
 					tmrTimeOut.Start();
 					break;
 				case SEQUENCE_STEP.RECEIVE_RECEIVING:
-					// The receive writer is not closed on this path, and SequenceInitialize closes
-					// only the stream and the reader.
+					// The PC file is closed by SequenceInitialize, when the close result arrives,
+					// times out or cannot be sent.
 					sequence_state.Step = SEQUENCE_STEP.RECEIVE_CLOSE;
 					if( cf_command.ReadClose() == -1 ){
 						NotifyEndSequence( END_STATES.ERROR_SEND_FAULT, sequence_state.Step );
