@@ -159,6 +159,8 @@ namespace CFCommand_File
 				{
 					components.Dispose();
 				}
+				PutFileClose();
+				GetFileClose();
 			}
 			// The link is disposed whether or not disposing is true, so the serial link is
 			// released on both paths.
@@ -657,9 +659,10 @@ namespace CFCommand_File
 			Int64 size;
 			try
 			{
-				// A size of zero or less sends an empty array in console mode. A negative size
-				// makes the array allocation fail in file mode.
+				// A size of zero sends an empty array in console mode. A negative size shows the
+				// warning, as in Get Data.
 				size = System.Convert.ToInt64(txtPutDataSize.Text, 10);
+				if (size < 0) throw new FormatException();
 			}
 			catch
 			{
@@ -771,7 +774,8 @@ namespace CFCommand_File
 			try
 			{
 				// FileMode.Create truncates an existing file. The overwrite prompt above is the
-				// only guard.
+				// only guard. A file selected before is closed first.
+				GetFileClose();
 				write_file_stream = new System.IO.FileStream (txtGetFileName.Text, System.IO.FileMode.Create, System.IO.FileAccess.Write);
 				binary_writer = new System.IO.BinaryWriter (write_file_stream);
 				txtGetFileName.Enabled = true;
@@ -797,6 +801,7 @@ namespace CFCommand_File
 			
 			try
 			{
+				PutFileClose();
 				read_file_stream = new System.IO.FileStream (txtPutFileName.Text, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 				binary_reader = new System.IO.BinaryReader (read_file_stream);
 				txtPutFileName.Enabled = true;
@@ -916,10 +921,10 @@ namespace CFCommand_File
 				int length = txtStatus.Text.Length;
 				if (length > max)
 				{
-					// Removes length - max characters starting at index max-1, so the result is
+					// Removes length - max characters starting at index max, so the result is
 					// exactly max long. For example, with 10005 characters and max 10000, 5
-					// characters are removed from index 9999 and 10000 remain.
-					txtStatus.Text = txtStatus.Text.Remove (max-1, length - max);
+					// characters are removed from index 10000 and 10000 remain.
+					txtStatus.Text = txtStatus.Text.Remove (max, length - max);
 				}
 			}
 		}

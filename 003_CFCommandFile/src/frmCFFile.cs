@@ -714,10 +714,10 @@ namespace CFCommand_File
 			}
 			int text_length = txtStatus.Text.Length;
 			if( text_length > max ){
-				// Characters from index max-1 onward are removed, which drops the oldest lines at
+				// Characters from index max onward are removed, which drops the oldest lines at
 				// the bottom. For example, with 10050 characters and max 10000, 50 characters
-				// starting at 9999 are removed, leaving 10000.
-				txtStatus.Text = txtStatus.Text.Remove( max-1, text_length-max );
+				// starting at 10000 are removed, leaving 10000.
+				txtStatus.Text = txtStatus.Text.Remove( max, text_length-max );
 			}
 		}
 
