@@ -110,8 +110,7 @@ namespace MelviLio
                 {
                     try
                     {
-                        int length = 0;
-                        length = serial_stream.Read(data, 0, data.Length);
+                        int length = serial_stream.Read(data, 0, data.Length);
 
                         // A zero-length read means nothing arrived, and no event is raised.
                         if (length != 0)

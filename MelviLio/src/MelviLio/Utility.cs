@@ -4,12 +4,11 @@ using System.Globalization;
 
 namespace MelviLio
 {
+    /// <summary>
+    /// 定義クラスのためのユーティリティ
+    /// </summary>
     public sealed class Utility
     {
-        /// <summary>
-        /// 定義クラスのためのユーティリティ
-        /// </summary>
-
         /// <summary>
         /// 16進数のバリデーション
         /// </summary>
@@ -56,8 +55,7 @@ namespace MelviLio
 
             // Masking to 12 bits gives two's complement, e.g. -1 becomes FFF.
             uint u_data = (uint)(data & 0xFFF);
-            string Data = string.Format("{0:X3}", u_data);
-            return Data;
+            return string.Format("{0:X3}", u_data);
         }
 
         public static byte[] JointByteArray(byte[] array1, byte[] array2)
@@ -75,12 +73,9 @@ namespace MelviLio
         public static byte[] StringToByteArray(string str)
         {
             byte[] buf = new byte[str.Length];
-            char[] charArray = new char[str.Length];
-
-            str.CopyTo(0, charArray, 0, str.Length);
 
             int i = 0;
-            foreach (char c in charArray)
+            foreach (char c in str)
             {
                 // Keeps only the low byte of each char, so characters above U+00FF lose their
                 // upper bits.
