@@ -76,7 +76,7 @@ namespace CFCommand_File
 		{
 
 			//ステータス出力
-			string resultString = String.Format("{0:X3}",MelviLio.Utility.Signed12bitToString( info.result_code));
+			string resultString = MelviLio.Utility.Signed12bitToString( info.result_code);
 			AppendTopTextTxtStatus("R/" + resultString + "\r\n");
 			TrimTextTxtStatus(maxLength);
 			//受信したデータをストリングに加える
@@ -89,7 +89,7 @@ namespace CFCommand_File
 					byte m_byte = info.binary [count]; 
 					// Each received byte becomes one char with the same code, with no text
 					// decoding, so the display matches the raw bytes one to one.
-					result.Append(((char)m_byte).ToString());
+					result.Append((char)m_byte);
 
 					//ファイル保存
 					if  (chkFileSave.Checked)
@@ -116,16 +116,16 @@ namespace CFCommand_File
 
 		private void DataSent(object sender, CFLink.DataSentInfo info)
 		{
-			string resultString = "";
+			string sentString = "";
 			foreach (byte m_byte in info.data)
 			{
 				// The sent-data log stops at the first LF byte (10), so only the first line of a
 				// command is shown.
 				if (m_byte == 10) break;
-				resultString = resultString + ((char)m_byte).ToString();
+				sentString = sentString + (char)m_byte;
 			}
 
-			AppendTopTextTxtStatus("S/" + resultString + "\r\n");
+			AppendTopTextTxtStatus("S/" + sentString + "\r\n");
 			TrimTextTxtStatus(maxLength);
 	
 		}
@@ -596,11 +596,10 @@ namespace CFCommand_File
 
 		private void frmCFCommand_Load(object sender, System.EventArgs e)
 		{
-			ComInit init = null;
 			// ポート、通信速度、パリティの入力
 			try 
 			{
-				using (init =new ComInit())
+				using (ComInit init =new ComInit())
 				{
 					init.ShowDialog(this);
 					// The link is created from the dialog's port, baud rate and parity before the

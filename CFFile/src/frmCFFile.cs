@@ -424,7 +424,7 @@ namespace CFCommand_File
 		{
 			// The result code is formatted as a signed 12-bit value, which is the width the
 			// sequence masks with 0x0FFF.
-			string result = string.Format( "{0:X3}", Utility.Signed12bitToString( info.result_code ) );
+			string result = Utility.Signed12bitToString( info.result_code );
 			// Trimming happens before the new entry is added, so the box can go over maxLength by
 			// one entry at most.
 			TrimTextTxtStatus( maxLength );
@@ -460,13 +460,12 @@ namespace CFCommand_File
 		/// <param name="e">イベント情報。<see cref="System.EventArgs"/></param>
 		private void CFFile_Load(object sender, System.EventArgs e)
         {
-            ComInit fcomini = null;
             try {
                 // The link is built from the values in the port dialog after it closes. If the
                 // user cancels, the dialog's defaults are still used.
-                using (fcomini = new ComInit()) {
-                    fcomini.ShowDialog(this);
-                    cf_link = new CFLink( serialPort, fcomini.PortName, fcomini.BaudRate, fcomini.Parity );
+                using (ComInit init = new ComInit()) {
+                    init.ShowDialog(this);
+                    cf_link = new CFLink( serialPort, init.PortName, init.BaudRate, init.Parity );
                 }
                 cf_file_sequence = new CFFileSequence();
                 cf_command = new CFCommand();
@@ -516,14 +515,14 @@ namespace CFCommand_File
 		/// <param name="e">イベント情報。<see cref="System.EventArgs"/></param>
 		private void btnSelectWriteFile_Click(object sender, System.EventArgs e)
 		{
-			OpenFileDialog ofw = new OpenFileDialog();
-			DialogResult result = ofw.ShowDialog();
+			OpenFileDialog ofd = new OpenFileDialog();
+			DialogResult result = ofd.ShowDialog();
 			// Anything other than Cancel, including closing the dialog, is treated as a choice.
 			// Only an explicit Cancel leaves the old path in place.
 			if( result == DialogResult.Cancel ){
 				return;
 			}
-			txtWriteFilePC.Text = ofw.FileName;
+			txtWriteFilePC.Text = ofd.FileName;
 		}
 
 		/// <summary>
@@ -560,15 +559,15 @@ namespace CFCommand_File
 		/// <param name="e">イベント情報。<see cref="System.EventArgs"/></param>
 		private void btnSelectReadFile_Click(object sender, System.EventArgs e)
 		{
-			SaveFileDialog ofw = new SaveFileDialog();
+			SaveFileDialog sfd = new SaveFileDialog();
 			// The user confirms overwriting here, because ReceiveFile opens the target with
 			// FileMode.Create and truncates it.
-			ofw.OverwritePrompt = true;
-			DialogResult result = ofw.ShowDialog();
+			sfd.OverwritePrompt = true;
+			DialogResult result = sfd.ShowDialog();
 			if( result == DialogResult.Cancel ){
 				return;
 			}
-			txtReadFilePC.Text = ofw.FileName;
+			txtReadFilePC.Text = sfd.FileName;
 		}
 
 		/// <summary>
