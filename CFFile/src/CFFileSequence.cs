@@ -299,13 +299,9 @@ namespace CFCommand_File
 						if( sequence_state.time_out_flg || info.result_code < 0 ){
 							throw new Exception();   //ここでは意味なし
 						}
-						// Only data_length bytes of info.binary are copied. That relies on binary
+						// Only data_length bytes of info.binary are written. That relies on binary
 						// holding at least that many bytes.
-						byte[] r_data = new byte[info.data_length];
-						for( int i = 0; i < info.data_length; i++ ){
-							r_data[i] = info.binary[i];
-						}
-						file_stream.Write( r_data, 0, info.data_length);
+						file_stream.Write( info.binary, 0, info.data_length);
 						if( cf_command.GetData( MAX_BINARY_SIZE ) == -1 ){
 							throw new Exception();   //ここでは意味なし
 						}
